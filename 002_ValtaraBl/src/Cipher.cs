@@ -1,0 +1,51 @@
+using System;
+using System.IO;
+using System.Security.Cryptography.X509Certificates;
+
+namespace Valtara.Bl 
+{
+	public sealed class Cipher 
+	{
+		readonly X509Certificate2[] _certificates;
+
+		public Cipher(params X509Certificate2[] certificates)
+		{
+			if (certificates == null || certificates.Length == 0) {
+				throw new ArgumentNullException ("certificates");
+			}
+			_certificates = certificates;
+		}
+		
+		public Stream Encrypt(Stream inputData)
+		{
+			Byte[] dataBuffer;
+			using (var source = new MemoryStream ()) {
+				inputData.CopyTo (source);
+				dataBuffer = source.GetBuffer ();
+				Array.Resize (ref dataBuffer, (Int32)source.Length);
+			}
+			return new MemoryStream (Encrypt(dataBuffer));
+		}
+		
+		public Stream Decrypt(Stream inputData)
+		{
+			Byte[] dataBuffer;
+			using (var source = new MemoryStream ()) {
+				inputData.CopyTo (source);
+				dataBuffer = source.GetBuffer ();
+				Array.Resize (ref dataBuffer, (Int32)source.Length);
+			}
+			return new MemoryStream (Decrypt (dataBuffer));
+		}
+
+		public Byte[] Encrypt(Byte[] plain)
+		{
+			return plain;
+		}
+		
+		public Byte[] Decrypt(Byte[] encrypted)
+		{
+			return null;
+		}
+	}
+}
