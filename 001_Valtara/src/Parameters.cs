@@ -158,8 +158,7 @@ namespace Valtara
 						CheckForExist = true;
 						break;
 					default:
-						// The message always quotes the first argument, not the unrecognised one.
-						throw new ArgumentException("Неизвестный тип операции: " + parameters[0]);
+						throw new ArgumentException("Неизвестный тип операции: " + current);
 
 				}
 			}

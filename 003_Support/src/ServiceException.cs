@@ -1,0 +1,9 @@
+using System;
+
+namespace Support
+{
+	public class ServiceException : Exception
+	{
+		public ServiceException (String message) : base (message) { }
+	}
+}
