@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
 
 namespace Valtara.Bl 
@@ -40,12 +41,17 @@ namespace Valtara.Bl
 
 		public Byte[] Encrypt(Byte[] plain)
 		{
-			return plain;
+			var envelopedCms = new EnvelopedCms (new ContentInfo (plain));
+			envelopedCms.Encrypt (new CmsRecipientCollection (SubjectIdentifierType.IssuerAndSerialNumber, new X509Certificate2Collection (_certificates)));
+			return envelopedCms.Encode ();
 		}
 		
 		public Byte[] Decrypt(Byte[] encrypted)
 		{
-			return null;
+			var envelopedCms = new EnvelopedCms ();
+			envelopedCms.Decode (encrypted);
+			envelopedCms.Decrypt (new X509Certificate2Collection (_certificates));
+			return envelopedCms.ContentInfo.Content;
 		}
 	}
 }
