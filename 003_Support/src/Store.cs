@@ -26,7 +26,7 @@ namespace Support
 				.Cast<X509Certificate2> ().FirstOrDefault ();
 		}
 
-		public X509Certificate2Collection GetCertificates ()
+		internal X509Certificate2Collection GetCertificates ()
 		{
 			var store = new X509Store (_name, _location);
 			store.Open (OpenFlags.ReadOnly);
