@@ -14,6 +14,7 @@ namespace Valtara.Bl
 		public CreatingArchive() {
 			zippedStream = new MemoryStream ();
 			zipOutputStream = new ZipOutputStream (zippedStream);
+			zipOutputStream.IsStreamOwner = false;
 			zipOutputStream.SetLevel (Config.Default.ArchiveCompressionLevel);
 			zipOutputStream.SetComment (Resources.ArchiveComments);
 			zipOutputStream.UseZip64 = UseZip64.Off;

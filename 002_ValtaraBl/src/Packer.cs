@@ -146,8 +146,9 @@ namespace Valtara.Bl
 			if (userCertificate == null) {
 				throw new InvalidOperationException (Resources.UserCertificateIsNotDefined);
 			}
-			//Шифрование
-			var cipher = new Cipher (userCertificate);
+			//Шифрование для пользователя и, если он задан, для получателя
+			var recipientCertificate = GetRecipientCertificate ();
+			var cipher = recipientCertificate == null ? new Cipher (userCertificate) : new Cipher (userCertificate, recipientCertificate);
 			return cipher.Encrypt (archive);
 		}
 
@@ -359,6 +360,7 @@ namespace Valtara.Bl
 			using (var fileStream = File.Create (zippedFileName)) {
 				zippedData.CopyTo (fileStream);
 			}
+			zippedData.Dispose ();
 			return zippedFileName;
 		}
 
@@ -369,10 +371,11 @@ namespace Valtara.Bl
 				using (var fileStream = File.OpenRead(file)) {
 					_logger.Trace("File size: {0}.", fileStream.Length);
 
-					FileNameHelpers.ChangeFileNamePrefixes (Path.GetFileName (file), Config.Default.SourceFilePrefixes);
-					_logger.Trace ("File path in archive: {0}.", file);
+					var processedFileName = FileNameHelpers.ChangeFileNamePrefixes (Path.GetFileName (file), Config.Default.SourceFilePrefixes);
+					var processedFile = Path.Combine (Path.GetDirectoryName (file), processedFileName);
+					_logger.Trace ("File path in archive: {0}.", processedFile);
 
-					var filePathToArchive = file.Remove (file.IndexOf(folderPath), folderPath.Length);
+					var filePathToArchive = processedFile.Remove (processedFile.IndexOf(folderPath), folderPath.Length);
 					if (filePathToArchive.IndexOf("\\") == 0 || filePathToArchive.IndexOf("/") == 0) {
 						filePathToArchive = filePathToArchive.Remove (0, 1);
 					}
@@ -420,7 +423,9 @@ namespace Valtara.Bl
 			_logger.Trace("Reqesting certificate.");
 			lock (_syncObject) {
 				var certreqarg = new CertificateRequiredEventArguments ();
-				requestAction (this, certreqarg);
+				if (requestAction != null) {
+					requestAction (this, certreqarg);
+				}
 				_logger.Trace("Certificate thumbprint: {0}.", certreqarg.CertificateThumbprint ?? "No");
 				return certreqarg.CertificateThumbprint;
 			}

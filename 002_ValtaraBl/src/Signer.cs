@@ -34,9 +34,11 @@ namespace Valtara.Bl
 			}
 			var cms = new SignedCms(new ContentInfo(inputData), detached: true);
 			try {
-				cms.ComputeSignature(_signer);
 				cms.Decode(sign);
 				cms.CheckSignature(verifySignatureOnly: true);
+				if (cms.SignerInfos[0].Certificate.Thumbprint != _signer.Certificate.Thumbprint) {
+					return false;
+				}
 			}
 			catch(Exception) {
 				return false;

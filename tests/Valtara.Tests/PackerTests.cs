@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Configuration;
+using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
+using System.Security.Cryptography.Xml;
 using ICSharpCode.SharpZipLib.Zip;
 using Valtara.Bl;
 using Xunit;
@@ -20,7 +23,7 @@ namespace Valtara.Tests
 		public void PackSignsZipsAndEncryptsTheFolder()
 		{
 			string source = NewSource("dir_123");
-			PackerParameters parameters = new PackerParameters(TestEnvironment.Certificate.Thumbprint, null, source);
+			PackerParameters parameters = new PackerParameters(TestEnvironment.Certificate.Thumbprint, TestEnvironment.CertificateWithoutKey.Thumbprint, source);
 			List<int> percents = new List<int>();
 			Run(parameters, percents);
 
@@ -28,6 +31,10 @@ namespace Valtara.Tests
 			byte[] encrypted = File.ReadAllBytes(parameters.DestinationPath);
 			Assert.NotEqual((byte)'P', encrypted[0]);
 			X509Certificate2 certificate = parameters.UserCertificate;
+			EnvelopedCms envelope = new EnvelopedCms();
+			envelope.Decode(encrypted);
+			Assert.Equal(new[] { certificate.SerialNumber, TestEnvironment.CertificateWithoutKey.SerialNumber }.OrderBy(serial => serial),
+				envelope.RecipientInfos.Cast<RecipientInfo>().Select(info => ((X509IssuerSerial)info.RecipientIdentifier.Value).SerialNumber).OrderBy(serial => serial));
 			Dictionary<string, byte[]> entries = ReadZip(new Cipher(certificate).Decrypt(encrypted));
 			Assert.Equal(new[] { "a.txt", "a.txt.sig", "docs.zip", "docs.zip.sig" }, entries.Keys.OrderBy(name => name));
 			Signer signer = new Signer(certificate);
@@ -63,7 +70,9 @@ namespace Valtara.Tests
 				IgnoreSignExt = { "log" },
 				IgnoreSignFiles = { "SKIP.txt" }
 			};
-			Run(parameters, new List<int>());
+			// A caller that answers no certificate request.
+			Packer packer = new Packer(parameters, null);
+			packer.EndInvoke(packer.BeginProcess(null, null));
 
 			Assert.Equal(new[] { "a.txt", "a.txt.sig", "b.log", "c.txt", "c.txt.sig", "d.sig", "skip.txt" },
 				Directory.GetFiles(source).Select(Path.GetFileName).OrderBy(name => name, StringComparer.Ordinal));
@@ -91,6 +100,9 @@ namespace Valtara.Tests
 			Assert.Throws<ArgumentNullException>(() => signer.Verify(null, signature));
 			Assert.Throws<ArgumentException>(() => signer.Verify(new byte[0], signature));
 			Assert.Throws<ArgumentException>(() => signer.Verify(new byte[] { 1 }, new byte[0]));
+			// The signer's certificate without its private key verifies; another certificate does not.
+			Assert.True(new Signer(new X509Certificate2(TestEnvironment.Certificate.RawData)).Verify(File.ReadAllBytes(file), signature));
+			Assert.False(new Signer(TestEnvironment.CertificateWithoutKey).Verify(File.ReadAllBytes(file), signature));
 		}
 
 		[Fact]
@@ -101,16 +113,40 @@ namespace Valtara.Tests
 			Assert.Equal("a.txt", "a.txt".ChangeFileNamePrefixes("old_=new_"));
 			Assert.Equal("old_a.txt", "old_a.txt".ChangeFileNamePrefixes(""));
 			Assert.Throws<ArgumentNullException>(() => "".ChangeFileNamePrefixes("old_=new_"));
+
+			// A packed file is archived under the changed name that its signature bears.
+			SettingsBase config = (SettingsBase)typeof(Packer).Assembly.GetType("Valtara.Bl.Properties.Config").GetProperty("Default").GetValue(null);
+			config["SourceFilePrefixes"] = "old_=new_";
+			try
+			{
+				string source = TestEnvironment.NewFolder("dir_8");
+				File.WriteAllText(Path.Combine(source, "old_a.txt"), "a");
+				PackerParameters parameters = new PackerParameters(TestEnvironment.Certificate.Thumbprint, null, source);
+				Run(parameters, new List<int>());
+				Dictionary<string, byte[]> entries = ReadZip(new Cipher(parameters.UserCertificate).Decrypt(File.ReadAllBytes(parameters.DestinationPath)));
+				Assert.Equal(new[] { "new_a.txt", "new_a.txt.sig" }, entries.Keys.OrderBy(name => name));
+			}
+			finally
+			{
+				config["SourceFilePrefixes"] = "";
+			}
 		}
 
 		[Fact]
 		public void ArchiveTakesOnlyRelativePathsUntilFinished()
 		{
-			CreatingArchive archive = new CreatingArchive();
-			archive.AddFile("a.txt", new byte[] { 1 });
-			Assert.Throws<ArgumentException>(() => archive.AddFile(Path.GetFullPath("b.txt"), new byte[] { 1 }));
-			Assert.Equal(new[] { "a.txt" }, ReadZip(((MemoryStream)archive.Finish()).ToArray()).Keys);
-			Assert.Throws<InvalidOperationException>(() => archive.AddFile("c.txt", new byte[] { 1 }));
+			Stream finished;
+			using (CreatingArchive archive = new CreatingArchive())
+			{
+				archive.AddFile("a.txt", new byte[] { 1 });
+				Assert.Throws<ArgumentException>(() => archive.AddFile(Path.GetFullPath("b.txt"), new byte[] { 1 }));
+				finished = archive.Finish();
+				Assert.Throws<InvalidOperationException>(() => archive.AddFile("c.txt", new byte[] { 1 }));
+			}
+			// The finished archive stays readable once the archive is disposed.
+			MemoryStream zip = new MemoryStream();
+			finished.CopyTo(zip);
+			Assert.Equal(new[] { "a.txt" }, ReadZip(zip.ToArray()).Keys);
 		}
 
 		static string NewSource(string name)

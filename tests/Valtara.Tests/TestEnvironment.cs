@@ -11,7 +11,8 @@ namespace Valtara.Tests
 {
 	/// <summary>
 	/// Points the user's folders at a temporary one and installs the test certificates into its
-	/// CurrentUser\My: Data/test.pfx with its private key, Data/nokey.cer without.
+	/// CurrentUser\My: Data/test.pfx with its private key, Data/nokey.cer without, which is also the
+	/// recipient's certificate in CurrentUser\AddressBook.
 	/// </summary>
 	public static class TestEnvironment
 	{
@@ -35,6 +36,11 @@ namespace Valtara.Tests
 			X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
 			store.Open(OpenFlags.ReadWrite);
 			store.Add(Certificate);
+			store.Add(CertificateWithoutKey);
+			store.Close();
+			// The recipient's certificate, as the packer looks for it.
+			store = new X509Store(StoreName.AddressBook, StoreLocation.CurrentUser);
+			store.Open(OpenFlags.ReadWrite);
 			store.Add(CertificateWithoutKey);
 			store.Close();
 		}
