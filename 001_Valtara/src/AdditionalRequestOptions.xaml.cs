@@ -106,9 +106,10 @@ namespace Valtara
 
 		private void OkatoCodeEditError(object sender, ValidationErrorEventArgs e)
 		{
-			// Shared by both code boxes; it only clears IsValid on an error, and nothing here sets
-			// it back to true once the input is corrected.
-			_context.IsValid = false;
+			// Shared by both code boxes; it clears IsValid when an error is added. Once the input is
+			// corrected, the property's setter sets it back to true before the error is removed.
+			if (e.Action == ValidationErrorEventAction.Added)
+				_context.IsValid = false;
 		}
 
 		private void OptionsDataGridSelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -86,6 +86,8 @@ namespace Valtara
 					{
 						if (MessageBox.Show("Отсутствуют необходимые полномочия - выберите другой сертификат", "Внимание", MessageBoxButton.OKCancel) == MessageBoxResult.Cancel)
 						{
+							Logger.Close();
+							Environment.Exit(1);
 							return;
 						}
 						text = CertificatesControl.GetInstance().ForceChooseUserCertificate(false);
@@ -287,14 +289,16 @@ namespace Valtara
 		public static int Run(string parameters)
 		{
 			// Starts this same executable with the given arguments and blocks until it exits.
-			Process process = Process.Start(Assembly.GetExecutingAssembly().Location, parameters);
-			if (process == null)
+			using (Process process = Process.Start(Assembly.GetExecutingAssembly().Location, parameters))
 			{
-				// Process.Start returns null when no new process was started.
-				return 0;
+				if (process == null)
+				{
+					// Process.Start returns null when no new process was started.
+					return 0;
+				}
+				process.WaitForExit();
+				return process.ExitCode;
 			}
-			process.WaitForExit();
-			return process.ExitCode;
 		}
 
 		private void CatchException(object sender, DispatcherUnhandledExceptionEventArgs e)

@@ -16,9 +16,8 @@ namespace Valtara
 				return new ValidationResult(false, null);
 
 			long longected = 0;
-			// Eleven characters that parse as a long, for example "45286555000"; a sign or
-			// surrounding spaces could still pass TryParse.
-			return new ValidationResult(long.TryParse(currentOkato, out longected), null);
+			// Eleven digits, for example "45286555000"; no sign or spaces.
+			return new ValidationResult(long.TryParse(currentOkato, NumberStyles.None, CultureInfo.InvariantCulture, out longected), null);
 		}
 
 

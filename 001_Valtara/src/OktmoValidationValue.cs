@@ -22,7 +22,7 @@ namespace Valtara
 				return new ValidationResult(false, null);
 
 			var number = 0;
-			return new ValidationResult(int.TryParse(withoutSpaces, out number), null);
+			return new ValidationResult(int.TryParse(withoutSpaces, NumberStyles.None, CultureInfo.InvariantCulture, out number), null);
 
 		}
 	}
