@@ -78,11 +78,11 @@ namespace Valtara
 				PackerParameters = new PackerParameters(null, null, null, false);
 				try
 				{
-					string text = CertificatesControl.GetInstance().ForceChooseUserCertificate(false);
+					string thumbprint = CertificatesControl.GetInstance().ForceChooseUserCertificate(false);
 					CertificatesControl.GetInstance().ValidatingOids = Parameters.Oids;
 					// Repeats until the chosen certificate passes the OID check. An empty choice
 					// ends the loop.
-					while (!string.IsNullOrEmpty(text) && !CertificatesControl.GetInstance().CheckOids(CertificatesControl.GetInstance().UserCertificate, ""))
+					while (!string.IsNullOrEmpty(thumbprint) && !CertificatesControl.GetInstance().CheckOids(CertificatesControl.GetInstance().UserCertificate, ""))
 					{
 						if (MessageBox.Show("Отсутствуют необходимые полномочия - выберите другой сертификат", "Внимание", MessageBoxButton.OKCancel) == MessageBoxResult.Cancel)
 						{
@@ -90,7 +90,7 @@ namespace Valtara
 							Environment.Exit(1);
 							return;
 						}
-						text = CertificatesControl.GetInstance().ForceChooseUserCertificate(false);
+						thumbprint = CertificatesControl.GetInstance().ForceChooseUserCertificate(false);
 					}
 					WriteUserCertificateInfoToFile();
 				}
@@ -172,12 +172,12 @@ namespace Valtara
 			X509Certificate2 userCertificate = CertificatesControl.GetInstance().UserCertificate;
 			XmlDocument xmlDocument = new XmlDocument();
 			xmlDocument.AppendChild(xmlDocument.CreateXmlDeclaration("1.0", "utf-8", ""));
-			XmlElement xmlElement = xmlDocument.CreateElement("CertificateInfo");
-			xmlDocument.AppendChild(xmlElement);
-			XmlElement xmlElement2 = xmlDocument.CreateElement("UserCertificateThumbprint");
-			xmlElement2.AppendChild(xmlDocument.CreateTextNode(userCertificate.Thumbprint));
-			xmlElement.AppendChild(xmlElement2);
-			Dictionary<string, string> dictionary = new Dictionary<string, string>();
+			XmlElement infoElement = xmlDocument.CreateElement("CertificateInfo");
+			xmlDocument.AppendChild(infoElement);
+			XmlElement element = xmlDocument.CreateElement("UserCertificateThumbprint");
+			element.AppendChild(xmlDocument.CreateTextNode(userCertificate.Thumbprint));
+			infoElement.AppendChild(element);
+			Dictionary<string, string> oidNames = new Dictionary<string, string>();
 			foreach (X509Extension x509Extension in userCertificate.Extensions)
 			{
 				X509EnhancedKeyUsageExtension x509EnhancedKeyUsageExtension = x509Extension as X509EnhancedKeyUsageExtension;
@@ -189,67 +189,63 @@ namespace Valtara
 						{
 							// The first friendly name seen for an OID is kept. The OID element is
 							// still written for every occurrence.
-							if (!dictionary.ContainsKey(oid.Value) && !string.IsNullOrEmpty(oid.FriendlyName))
+							if (!oidNames.ContainsKey(oid.Value) && !string.IsNullOrEmpty(oid.FriendlyName))
 							{
-								dictionary.Add(oid.Value, oid.FriendlyName);
+								oidNames.Add(oid.Value, oid.FriendlyName);
 							}
-							xmlElement2 = xmlDocument.CreateElement("OID");
-							xmlElement2.AppendChild(xmlDocument.CreateTextNode(oid.Value));
-							xmlElement.AppendChild(xmlElement2);
+							element = xmlDocument.CreateElement("OID");
+							element.AppendChild(xmlDocument.CreateTextNode(oid.Value));
+							infoElement.AppendChild(element);
 						}
 					}
 				}
 			}
 			// Add throws ArgumentException if either of these OIDs was already taken from the
 			// certificate's usages.
-			this.AddFixedOidNames(dictionary);
-			xmlElement2 = xmlDocument.CreateElement("NotAfter");
+			this.AddFixedOidNames(oidNames);
+			element = xmlDocument.CreateElement("NotAfter");
 			// Written with the current culture's format.
-			xmlElement2.AppendChild(xmlDocument.CreateTextNode(userCertificate.NotAfter.ToString()));
-			xmlElement.AppendChild(xmlElement2);
+			element.AppendChild(xmlDocument.CreateTextNode(userCertificate.NotAfter.ToString()));
+			infoElement.AppendChild(element);
 			// These flags keep multi-valued names unjoined by '+' and values unquoted, so a comma
 			// inside a value stays bare and has to be rejoined below.
-			string text = userCertificate.SubjectName.Decode(X500DistinguishedNameFlags.DoNotUsePlusSign | X500DistinguishedNameFlags.DoNotUseQuotes);
-			string[] array = new string[] { "," };
-			List<string> list = text.Split(array, StringSplitOptions.RemoveEmptyEntries).ToList<string>();
+			string subject = userCertificate.SubjectName.Decode(X500DistinguishedNameFlags.DoNotUsePlusSign | X500DistinguishedNameFlags.DoNotUseQuotes);
+			List<string> subjectParts = subject.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries).ToList();
 			// Walks from the end so merges chain: "O=A, B, C=RU" splits into "O=A", " B", " C=RU",
 			// and " B" has no '=' so it is appended back, giving "O=A, B". Index 0 is never
 			// merged.
-			for (int i = list.Count<string>() - 1; i > 0; i--)
+			for (int i = subjectParts.Count - 1; i > 0; i--)
 			{
-				if (!list[i].Contains('='))
+				if (!subjectParts[i].Contains('='))
 				{
-					List<string> list2 = list;
-					int num = i - 1;
-					list2[num] = list2[num] + "," + list[i];
-					list.RemoveAt(i);
+					subjectParts[i - 1] += "," + subjectParts[i];
+					subjectParts.RemoveAt(i);
 				}
 			}
-			foreach (string text2 in list)
+			foreach (string subjectPart in subjectParts)
 			{
-				array = new string[] { "=" };
-				string[] parts = text2.Split(array, StringSplitOptions.None);
-				string text3 = parts[0].Trim().Replace(" ", "_");
+				string[] parts = subjectPart.Split(new string[] { "=" }, StringSplitOptions.None);
+				string name = parts[0].Trim().Replace(" ", "_");
 				// Attributes the decoder has no short name for come out as "OID.<number>". The
 				// number is looked up among the certificate's usage names, with a fixed name as
 				// fallback.
-				if (text3.ToUpper().IndexOf("OID.") == 0)
+				if (name.ToUpper().IndexOf("OID.") == 0)
 				{
-					text3 = text3.ToUpper().Remove(0, 4).Trim();
-					string text4;
-					if (!dictionary.TryGetValue(text3, out text4))
+					name = name.ToUpper().Remove(0, 4).Trim();
+					string oidName;
+					if (!oidNames.TryGetValue(name, out oidName))
 					{
-						text4 = "Неизвестный_параметр";
+						oidName = "Неизвестный_параметр";
 					}
-					text3 = text4;
+					name = oidName;
 				}
 				Regex regex = new Regex("[\\s,\\.\"]");
 				regex.Replace(parts[0].Trim(), "_");
 				// The key becomes an element name, so CreateElement throws XmlException if it is
 				// not a valid XML name.
-				xmlElement2 = xmlDocument.CreateElement(text3);
-				xmlElement2.AppendChild(xmlDocument.CreateTextNode(parts[1].Trim()));
-				xmlElement.AppendChild(xmlElement2);
+				element = xmlDocument.CreateElement(name);
+				element.AppendChild(xmlDocument.CreateTextNode(parts[1].Trim()));
+				infoElement.AppendChild(element);
 			}
 			xmlDocument.Save(Parameters.InfoFilePath);
 		}
