@@ -12,7 +12,6 @@ namespace Valtara.Bl
 		readonly MemoryStream zippedStream = new MemoryStream ();
 		
 		public CreatingArchive() {
-			zippedStream = new MemoryStream ();
 			zipOutputStream = new ZipOutputStream (zippedStream);
 			zipOutputStream.IsStreamOwner = false;
 			zipOutputStream.SetLevel (Config.Default.ArchiveCompressionLevel);
@@ -53,8 +52,7 @@ namespace Valtara.Bl
 			if (Path.IsPathRooted (filePath)) {
 				throw new ArgumentException ("Путь должен быть относительным.");
 			}
-			var tmpentry = new ZipEntry (filePath);
-			zipOutputStream.PutNextEntry (tmpentry);
+			zipOutputStream.PutNextEntry (new ZipEntry (filePath));
 			data.CopyTo (zipOutputStream);
 			zipOutputStream.CloseEntry ();
 		}

@@ -219,12 +219,12 @@ namespace Valtara.Bl
 				//файлы из каталогов *_zip подписываются дополнительной подписью, если она задана
 				if (additionalCertificate != null) {
 					if (file.Contains (@"_zip\") || file.Contains (@"_zip/")) {
-						CreateSightForFile (file, additionalSigner);
+						CreateSignForFile (file, additionalSigner);
 						continue;
 					}
 				}
 
-				CreateSightForFile (file, signer);
+				CreateSignForFile (file, signer);
 			}
 		}
 
@@ -274,12 +274,12 @@ namespace Valtara.Bl
 				{
 					if (file.Contains(@"_zip\") || file.Contains(@"_zip/"))
 					{
-						CreateSightForFile(file, additionalSigner);
+						CreateSignForFile(file, additionalSigner);
 						continue;
 					}
 				}
 
-				CreateSightForFile (file, signer);
+				CreateSignForFile (file, signer);
 			}
 
 			foreach (var zipDirectory in Directory.GetDirectories(_parameters.SourcePath, "*_zip")) {
@@ -290,7 +290,7 @@ namespace Valtara.Bl
 				userMessage = String.Format (Resources.SigningFile, zipFileName);
 				UpdateState (userMessage, Config.Default.ProcessSigningPart * (currentProgressItem++) / totalProgressItemsCount);
 				
-				CreateSightForFile (zipFileName, signer);
+				CreateSignForFile (zipFileName, signer);
 				Directory.Delete (zipDirectory, true);
 			}
 
@@ -300,7 +300,7 @@ namespace Valtara.Bl
 			return resultArchive;
 		}
 
-		private String CreateSightForFile(String filePath, Signer signer)
+		private String CreateSignForFile(String filePath, Signer signer)
 		{
 			_logger.Trace("Adding file {0} to archive.", filePath);
 			using (var fileStream = File.OpenRead (filePath)) {
@@ -422,12 +422,12 @@ namespace Valtara.Bl
 		{
 			_logger.Trace("Reqesting certificate.");
 			lock (_syncObject) {
-				var certreqarg = new CertificateRequiredEventArguments ();
+				var arguments = new CertificateRequiredEventArguments ();
 				if (requestAction != null) {
-					requestAction (this, certreqarg);
+					requestAction (this, arguments);
 				}
-				_logger.Trace("Certificate thumbprint: {0}.", certreqarg.CertificateThumbprint ?? "No");
-				return certreqarg.CertificateThumbprint;
+				_logger.Trace("Certificate thumbprint: {0}.", arguments.CertificateThumbprint ?? "No");
+				return arguments.CertificateThumbprint;
 			}
 		}
 

@@ -96,11 +96,9 @@ namespace Valtara
 			var okatoChecked = new OkatoValidationValue().Validate(_context.Okato, null).IsValid;
 			var oktmoChecked = new OktmoValidationValue().Validate(_context.Oktmo, null).IsValid;
 
-			var correctData = okatoChecked && oktmoChecked &&
+			_context.IsValid = okatoChecked && oktmoChecked &&
 							  !string.IsNullOrEmpty(_context.ChoosedRegion) && 
 							  !string.IsNullOrEmpty(_context.ChoosedType);
-
-			_context.IsValid = correctData;
 
 		}
 

@@ -21,8 +21,7 @@ namespace Valtara
 			get { return ((TextBlock)Okbutton.Content).Text; }
 			set
 			{
-				var t = new TextBlock { Text = value };
-				Okbutton.Content = t;
+				Okbutton.Content = new TextBlock { Text = value };
 			}
 		}
 
@@ -31,8 +30,7 @@ namespace Valtara
 			get { return ((TextBlock)Cancelbutton.Content).Text; }
 			set
 			{
-				var t = new TextBlock { Text = value };
-				Cancelbutton.Content = t;
+				Cancelbutton.Content = new TextBlock { Text = value };
 			}
 		}
 

@@ -15,9 +15,9 @@ namespace Valtara
 			if (currentOkato.Length != 11)
 				return new ValidationResult(false, null);
 
-			long longected = 0;
+			long number = 0;
 			// Eleven digits, for example "45286555000"; no sign or spaces.
-			return new ValidationResult(long.TryParse(currentOkato, NumberStyles.None, CultureInfo.InvariantCulture, out longected), null);
+			return new ValidationResult(long.TryParse(currentOkato, NumberStyles.None, CultureInfo.InvariantCulture, out number), null);
 		}
 
 

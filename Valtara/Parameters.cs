@@ -32,7 +32,7 @@ namespace Valtara
 			var AdditionalFilePaths = "";
 			var IgnoreSignExts = "";
 			var SignExts = "sign";
-			var ISF = "";
+			var IgnoreSignFileNames = "";
 
 			while (arguments.Count > 0)
 			{
@@ -87,7 +87,7 @@ namespace Valtara
 						if (arguments.Count < 1 || string.IsNullOrWhiteSpace(arguments[0]))
 							throw new ArgumentException("Не указана строка с расширениями файлов", "parameters");
 
-						ISF = arguments[0];
+						IgnoreSignFileNames = arguments[0];
 						arguments.RemoveAt(0);
 						break;
 
@@ -170,30 +170,26 @@ namespace Valtara
 			{
 				// Empty entries are kept here, and combining one with the directory gives the
 				// directory path itself, which then fails File.Exists.
-				var temp = AdditionalFilePaths.Split(new char[] { ';' });
-				AdditionalFiles.AddRange(temp.Select(file => System.IO.Path.Combine(addFilesDir, file)).Where(path => File.Exists(path)));
+				AdditionalFiles.AddRange(AdditionalFilePaths.Split(new char[] { ';' }).Select(file => System.IO.Path.Combine(addFilesDir, file)).Where(path => File.Exists(path)));
 			}
 
 			IgnoreSignExt = new List<string>();
 			if (!string.IsNullOrEmpty(IgnoreSignExts))
 			{
-				string[] extensions = IgnoreSignExts.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-				IgnoreSignExt.AddRange(extensions);
+				IgnoreSignExt.AddRange(IgnoreSignExts.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
 			}
 
 			IgnoreSignFiles = new List<string>();
-			if (!string.IsNullOrEmpty(ISF))
+			if (!string.IsNullOrEmpty(IgnoreSignFileNames))
 			{
-				string[] extensions = ISF.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-				IgnoreSignFiles.AddRange(extensions);
+				IgnoreSignFiles.AddRange(IgnoreSignFileNames.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
 			}
 
 			// Defaults to the single extension "sign" when \SE is not given.
 			SignExt = new List<string>();
 			if (!string.IsNullOrEmpty(SignExts))
 			{
-				string[] extensions = SignExts.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-				SignExt.AddRange(extensions);
+				SignExt.AddRange(SignExts.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
 			}
 
 

@@ -20,9 +20,9 @@ namespace Valtara
 			AppSettings.Init();
 			_db = new DBUtils(AppSettings.GetInstance().DatabasePath);
 			_headers = new ObservableCollection<AdditionalOptionHeader>();
-			foreach (var h in _db.GetAdditionalOptions())
+			foreach (var header in _db.GetAdditionalOptions())
 			{
-				_headers.Add(h);
+				_headers.Add(header);
 			}
 			//binding with inparam
 			Okato = inparam.Okato;
@@ -175,15 +175,14 @@ namespace Valtara
 
 		public void AddOption()
 		{
-			AdditionalOptionHeader ad = _db.AddAdditionalOption("Новый набор параметров");
-			_headers.Add(ad);
+			_headers.Add(_db.AddAdditionalOption("Новый набор параметров"));
 			
 		}
-		public void RemoveOption(AdditionalOptionHeader h)
+		public void RemoveOption(AdditionalOptionHeader header)
 		{
 			// The header leaves the list before its database row is removed.
-			_headers.Remove(h);
-			_db.RemoveAddOptions(h.ID);
+			_headers.Remove(header);
+			_db.RemoveAddOptions(header.ID);
 		}
 
 		public event PropertyChangedEventHandler PropertyChanged;
